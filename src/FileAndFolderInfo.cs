@@ -12,7 +12,7 @@ namespace DiskStat
 	{
 		public NativeFsInfo FsInfo;
 		public Folder ParentFolderInfo;
-		public Folder FolderInfo;
+		public Folder FolderInfo { get; set; }
 		public string Parent;
 		bool _ignored;
 
@@ -234,7 +234,7 @@ namespace DiskStat
 				// extension instead.
 				try {
 					IconHelper.Shell32.PerceivedFlag flag;
-					var result = IconHelper.Shell32.AssocGetPerceivedType(FsInfo.Extension, out type, out flag, IntPtr.Zero);
+					IconHelper.Shell32.AssocGetPerceivedType(FsInfo.Extension, out type, out flag, IntPtr.Zero);
 				} catch (Exception) {
 					ExtensionMimeTypeCache.Add(FsInfo.Extension,Type);
 					return Type;
@@ -258,13 +258,16 @@ namespace DiskStat
 			// IconPath, Type, MimeType and Length read FsInfo without a null check, so it must be
 			// set.
 			get {
+				// File-type rows carry their total in FsInfo.Length.
+				if (Parent == "FileExtensionCount" || Parent == "FileExtensionSize")
+					return FsInfo.Length;
 				var fullName = FsInfo.FullName;
 				if (FsInfo.Attributes.HasFlag(FileAttributes.Directory)) {
 					// The first three characters are the drive root, such as "C:\", which keys
 					// Folder.DriveStatistics. A folder not yet recorded there reports -1.
 					var driveName = fullName.Substring(0, 3);
 
-					if (Folder.DriveStatistics[driveName].FolderSizes.ContainsKey(FsInfo.FullName))
+					if (Folder.DriveStatistics.ContainsKey(driveName) && Folder.DriveStatistics[driveName].FolderSizes.ContainsKey(FsInfo.FullName))
 						return Folder.DriveStatistics[driveName].FolderSizes[FsInfo.FullName];
 					return -1;
 				}

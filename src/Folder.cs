@@ -56,9 +56,9 @@ namespace DiskStat
             if (FullPath == FirstFolder.FullPath)
             {
                 UserNotify.InvokeUserNotify(UserNotify.Notify.Sorting, 0, 0);
-                // The statistics pass counts down from the folder total gathered by the size pass,
-                // one decrement per statistics thread.
-                GlobalFolderCount = FirstFolder.FolderCount;
+                // The statistics pass counts down from the folder total gathered by the size pass
+                // plus the first folder itself, one decrement per statistics thread.
+                GlobalFolderCount = FirstFolder.FolderCount + 1;
                 FirstFolder.CalculateFolderStatistic();
             }
             else if (_parent != null)
@@ -177,7 +177,27 @@ namespace DiskStat
             if ( userObject != null) UserNotify._userParam = userObject;
             if ((userWindow != null)) UserNotify._userWindow = userWindow;
             if ( FirstFolder == null) FirstFolder = this;
+            if (FirstFolder == this) WatchChanges();
             ThreadManager.StartThread(_folderThread_DoWork, null);
+        }
+
+        /// <summary>
+        /// Watches this folder's tree, one watcher per path, and processes the queued changes on
+        /// a worker until it is cancelled.
+        /// </summary>
+        public void WatchChanges()
+        {
+            if (FileSystemWatchers.ContainsKey(FullPath)) return;
+            FileSystemWatcher watcher = new FileSystemWatcher(FullPath) { NotifyFilter = NotifyFilters, IncludeSubdirectories = true };
+            watcher.Changed += Watcher_Changed;
+            watcher.Created += Watcher_Changed;
+            watcher.Deleted += Watcher_Changed;
+            watcher.Renamed += Watcher_Changed;
+            watcher.EnableRaisingEvents = true;
+            FileSystemWatchers[FullPath] = watcher;
+            ProcessChangeQueueWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
+            ProcessChangeQueueWorker.DoWork += ProcessChangeQueueWorker_DoWork;
+            ProcessChangeQueueWorker.RunWorkerAsync();
         }
 
         private void ProcessChangeQueueWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
@@ -216,6 +236,7 @@ namespace DiskStat
 
         private void ProcessFileChange(string fileOrFolder)
         {
+            ProcessFolderChange(System.IO.Path.GetDirectoryName(fileOrFolder));
         }
 
         private void ProcessFolderChange(string fileOrFolder)
@@ -471,11 +492,11 @@ namespace DiskStat
         void UpdateSubFolders()
         {
             _subFolders = new ObservableCollection<Folder>();
-            // "Top10" gets one child per statistic of the current drive, then the two
+            // "Top10" gets one child per statistic, the same for every drive, then the two
             // file-extension nodes.
             if (_folderName == "Top10")
             {
-                foreach (string statName in DriveStatistics[Statistics.CurrentDrive].Statistic.Keys)
+                foreach (string statName in Statistics.StatisticTags.Keys)
                 {
                     _subFolders.Add(new Folder(statName, this, null));
                 }
@@ -547,10 +568,10 @@ namespace DiskStat
                     return IconHelper.FindIconForFolder(DirectoryInfo.FullName, false, DirectoryInfo.Attributes.HasFlag(FileAttributes.ReparsePoint));
                 if (_folderName == "Top10")
                     return IconHelper.FindIconForFolder("Top10", false, false);
-                if (FullPath.Equals("TopFilesBySize")) return IconHelper.ToImageSource(Properties.Resources.oods_Folder_16);
-                if (FullPath.Equals("TopFoldersBySize")) return IconHelper.ToImageSource(Properties.Resources.oods_Folder_16);
-                if (FullPath.Equals("FileExtensionSize")) return IconHelper.ToImageSource(Properties.Resources.oods_Folder_16);
-                if (FullPath.Equals("FileExtensionCount")) return IconHelper.ToImageSource(Properties.Resources.oods_Folder_16);
+                if (FullPath.Equals("TopFilesBySize")) return IconHelper.ToImageSource(Properties.Resources.mirozo_Folder_16);
+                if (FullPath.Equals("TopFoldersBySize")) return IconHelper.ToImageSource(Properties.Resources.mirozo_Folder_16);
+                if (FullPath.Equals("FileExtensionSize")) return IconHelper.ToImageSource(Properties.Resources.mirozo_Folder_16);
+                if (FullPath.Equals("FileExtensionCount")) return IconHelper.ToImageSource(Properties.Resources.mirozo_Folder_16);
                 return null;
             }
         }

@@ -45,11 +45,11 @@ namespace DiskStat
         {
             if (folderName == "Top10")
             {
-                return Resources.oods_Top_16.ToImageSource();
+                return Resources.mirozo_Top_16.ToImageSource();
             }
             if (folderName == "Groups")
             {
-                return Resources.oods_Top_16.ToImageSource();
+                return Resources.mirozo_Top_16.ToImageSource();
             }
             try
             {
@@ -57,11 +57,11 @@ namespace DiskStat
                 // throws for names it rejects; the catch falls through to the shell icon.
                 if (folderName.Length ==3 && (new DriveInfo(folderName)).DriveType == DriveType.Fixed)
                 {
-                    return Resources.oods_HD_16.ToImageSource();
+                    return Resources.mirozo_HD_16.ToImageSource();
                 }
                 if (folderName.Length == 3 && (new DriveInfo(folderName)).DriveType == DriveType.Removable)
                 {
-                    return Resources.oods_USB_16.ToImageSource();
+                    return Resources.mirozo_USB_16.ToImageSource();
                 }
             } catch (Exception)
             {

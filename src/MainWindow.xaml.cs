@@ -8,7 +8,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Controls;
 using DiskStat.Properties;
-using UserNotify;
+using static DiskStat.UserNotify;
 using Math = System.Math;
 
 namespace DiskStat

@@ -23,7 +23,7 @@ namespace DiskStat {
             this.InitializeComponent();
             // The window is sized to the splash bitmap, so the whole image is shown with no border
             // or client offset.
-            this.ClientSize = Resources.oods_splash.Size;
+            this.ClientSize = Resources.mirozo_splash.Size;
             this.ClientSize = new Size(this.ClientSize.Width, this.ClientSize.Height);
             this.Size = this.ClientSize;
             this.Size = new Size(this.Size.Width, this.Size.Height);
@@ -100,7 +100,7 @@ namespace DiskStat {
                     return;
                 }
 
-                var image = Resources.oods_splash;
+                var image = Resources.mirozo_splash;
 
                 var f = Graphics.FromImage(image);
                 // The text is measured with the same font used to draw it, so the right alignment
@@ -117,7 +117,7 @@ namespace DiskStat {
         }
 
         private void RenrilioSplashForm_Load(object sender, EventArgs e) {
-            this.SetBitmap(Resources.oods_splash);
+            this.SetBitmap(Resources.mirozo_splash);
         }
 
         protected override void Dispose(bool disposing) {

@@ -66,7 +66,7 @@ namespace DiskStat {
         /// <summary>
         /// A drive's list is created on first add. Entries are neither de-duplicated nor sorted.
         /// </summary>
-        public static void AddTopStatisticData(string drive, string key, long value, string description, object tag) {
+        public static void AddTopStatisticData(string drive, string key, long value, string description, object tag = null) {
             if (!DriveTopStatisticData.ContainsKey(drive)) {
                 DriveTopStatisticData.Add(drive, new List<Data>());
             }

@@ -167,6 +167,8 @@ namespace DiskStat
             KeyValuePair<List<FileAndFolderInfo>, Comparison<FileAndFolderInfo>> value = Statistic[tag.Key];
             value.Key.Clear();
          }
+         FileExtensionCount.Clear();
+         FileExtensionSize.Clear();
 
          foreach (var file in StatisticCollectionFile)
          {
