@@ -182,8 +182,8 @@ namespace DiskStat
         }
 
         /// <summary>
-        /// Watches this folder's tree, one watcher per path, and processes the queued changes on
-        /// a worker until it is cancelled.
+        /// Watches this folder's tree with one watcher per path, kept when the same path is
+        /// analysed again, and processes the queued changes on a worker.
         /// </summary>
         public void WatchChanges()
         {
