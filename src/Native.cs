@@ -15,15 +15,12 @@ namespace DiskStat
 
         public enum FindexInfoLevels
         {
-            FindExInfoStandard = 0,
-            FindExInfoBasic = 1
+            FindExInfoStandard = 0
         }
 
         public enum FindexSearchOps
         {
-            FindExSearchNameMatch = 0,
-            FindExSearchLimitToDirectories = 1,
-            FindExSearchLimitToDevices = 2
+            FindExSearchNameMatch = 0
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

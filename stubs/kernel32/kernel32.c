@@ -121,15 +121,13 @@ static int read_entry(find_handle *handle, win32_find_data *data)
     strcat(path, "/");
     strcat(path, entry->d_name);
 
-    struct stat link_info, info;
-    if (lstat(path, &link_info) == 0) {
-        info = link_info;
+    struct stat info, target;
+    if (lstat(path, &info) == 0) {
         /* A link is a reparse point; one that leads to a folder is a folder as well. */
-        if (S_ISLNK(link_info.st_mode)) {
+        if (S_ISLNK(info.st_mode)) {
             data->attributes = FILE_ATTRIBUTE_REPARSE_POINT;
-            if (stat(path, &info) == 0 && S_ISDIR(info.st_mode))
+            if (stat(path, &target) == 0 && S_ISDIR(target.st_mode))
                 data->attributes |= FILE_ATTRIBUTE_DIRECTORY;
-            info = link_info;
         } else if (S_ISDIR(info.st_mode)) {
             data->attributes = FILE_ATTRIBUTE_DIRECTORY;
         } else {
