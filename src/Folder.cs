@@ -204,9 +204,12 @@ namespace DiskStat
         {
             while (!ProcessChangeQueueWorker.CancellationPending)
             {
-                // Changes are held back while the first analysis runs or a sort is in progress;
-                // the loop polls once a second.
-                if (!FirstFolder.Analyzed || DriveStatistics[Statistics.CurrentDrive].SortInProgress)
+                // Changes are held back while there is no first folder, the first analysis runs,
+                // the current drive has no statistics or a sort is in progress; the loop polls
+                // once a second.
+                Folder firstFolder = FirstFolder;
+                Statistics statistics;
+                if (firstFolder == null || !firstFolder.Analyzed || !DriveStatistics.TryGetValue(Statistics.CurrentDrive, out statistics) || statistics.SortInProgress)
                 {
                     System.Threading.Thread.Sleep(1000);
                     continue;
