@@ -101,8 +101,19 @@ namespace DiskStat
             var mWin = MainWindow.ThisWindow;
             Folder.FirstFolder = null;
             // The parent folder is recalculated, not the selected item itself.
-            if (fileOrFolder.ParentFolderInfo != null)
-                fileOrFolder.ParentFolderInfo.CalculateFolderSize(mWin, mWin.CalcFinish, null);
+            if (fileOrFolder.ParentFolderInfo == null)
+                return;
+
+            // The drive keeps its recorded folder sizes; its lists, tallies and counts start anew.
+            Folder.Stop = false;
+            string drive = fileOrFolder.ParentFolderInfo.FullPath.Substring(0, 3);
+            Statistics statistics;
+            if (!Folder.DriveStatistics.TryGetValue(drive, out statistics))
+                Folder.DriveStatistics[drive] = statistics = new Statistics();
+            else
+                statistics.ResetStatistics();
+            statistics.Stop = false;
+            fileOrFolder.ParentFolderInfo.CalculateFolderSize(mWin, mWin.CalcFinish, null);
         }
 
         public void listView_MouseDoubleClick(object sender, MouseButtonEventArgs e)
