@@ -389,15 +389,22 @@ namespace DiskStat
 
         void UpdateFilesAndFolders()
         {
-            _filesAndFolders = new ObservableCollection<FileAndFolderInfo>();
+            // Filled apart and set once whole, so a reader on another thread never sees it half-filled.
+            ObservableCollection<FileAndFolderInfo> filesAndFolders = new ObservableCollection<FileAndFolderInfo>();
             if (DirectoryInfo == null)
+            {
+                _filesAndFolders = filesAndFolders;
                 return;
+            }
 
             IntPtr findHandle = Native.FindFirstFileEx(DirectoryInfo.FullName + "\\*", Native.FindexInfoLevels.FindExInfoStandard,
                 out Native.Win32FindData findData, Native.FindexSearchOps.FindExSearchNameMatch, IntPtr.Zero, 0);
 
             if (findHandle == IntPtr.Zero)
+            {
+                _filesAndFolders = filesAndFolders;
                 return;
+            }
             do
             {
                 if ((findData.cFileName == ".") || (findData.cFileName == ".."))
@@ -409,12 +416,13 @@ namespace DiskStat
                     continue;
                 NativeFsInfo nfs = new NativeFsInfo(findData, path);
                 if (findData.dwFileAttributes.HasFlag(FileAttributes.Directory))
-                    _filesAndFolders.Add(new FileAndFolderInfo(nfs, new Folder(path, this, nfs), this, ""));
+                    filesAndFolders.Add(new FileAndFolderInfo(nfs, new Folder(path, this, nfs), this, ""));
                 else
-                    _filesAndFolders.Add(new FileAndFolderInfo(nfs, ""));
+                    filesAndFolders.Add(new FileAndFolderInfo(nfs, ""));
             } while (Native.FindNextFile(findHandle, out findData));
 
             Native.FindClose(findHandle);
+            _filesAndFolders = filesAndFolders;
         }
 
         public int ProgressWidth
@@ -494,17 +502,19 @@ namespace DiskStat
         private int _currentFolderCount = 0;
         void UpdateSubFolders()
         {
-            _subFolders = new ObservableCollection<Folder>();
+            // Filled apart and set once whole, so a reader on another thread never sees it half-filled.
+            ObservableCollection<Folder> subFolders = new ObservableCollection<Folder>();
             // "Top10" gets one child per statistic, the same for every drive, then the two
             // file-extension nodes.
             if (_folderName == "Top10")
             {
                 foreach (string statName in Statistics.StatisticTags.Keys)
                 {
-                    _subFolders.Add(new Folder(statName, this, null));
+                    subFolders.Add(new Folder(statName, this, null));
                 }
-                _subFolders.Add(new Folder("FileExtensionSize", this, null));
-                _subFolders.Add(new Folder("FileExtensionCount", this, null));
+                subFolders.Add(new Folder("FileExtensionSize", this, null));
+                subFolders.Add(new Folder("FileExtensionCount", this, null));
+                _subFolders = subFolders;
                 return;
             }
             //First we process all folders thats starts with nonalphanumeric characters (some of them are links)
@@ -513,14 +523,15 @@ namespace DiskStat
                 // Two passes put names starting with a character other than a letter or digit
                 // first, then the rest.
                 if (ff.FsInfo.Attributes.HasFlag(FileAttributes.Directory) && (ff.FullName.Length < 260) && (!Char.IsLetterOrDigit(ff.Name[0])))
-                    _subFolders.Add(ff.FolderInfo);
+                    subFolders.Add(ff.FolderInfo);
             }
             //Then we process the normal folders
             foreach (FileAndFolderInfo ff in FilesAndFolders)
             {
                 if (ff.FsInfo.Attributes.HasFlag(FileAttributes.Directory) && (ff.FullName.Length < 260) && (Char.IsLetterOrDigit(ff.Name[0])))
-                    _subFolders.Add(ff.FolderInfo);
+                    subFolders.Add(ff.FolderInfo);
             }
+            _subFolders = subFolders;
         }
 
         public Int32 Relation

@@ -139,5 +139,25 @@ namespace DiskStat.Tests
             Assert.Equal(new[] { ".txt 3", ".iso 1" },
                 statistics.ProcessDirectoryListing("FileExtensionCount").Select(f => f.Name + " " + f.LengthText));
         }
+
+        [Fact]
+        public void CalculateWhileTheLiveUpdateListsAFolderAgainCountsEveryFileAndCompletes()
+        {
+            for (int i = 0; i < 3000; i++)
+                _tree.File(Path.Combine("many", i + ".txt"), 0);
+            _tree.File("other/one.txt", 1);
+            var folder = Analyze(_tree.Root);
+            Assert.True(_complete.WaitOne(20000));
+            var row = folder.FilesAndFolders.Single(f => f.Name == "many");
+
+            for (int round = 0; round < 5; round++)
+            {
+                _tree.File(Path.Combine("many", round + ".txt"), 0);
+                Thread.Sleep(300);
+                Recalculate(row);
+                Assert.True(_complete.WaitOne(20000));
+                Assert.Equal(3001, folder.FileCount);
+            }
+        }
     }
 }
