@@ -123,12 +123,15 @@ namespace DiskStat
         }
 
         /// <summary>
-        /// Runs on the subfolder's thread, so several children can report at once; the counts are
-        /// added with Interlocked for that reason.
+        /// Runs on the subfolder's thread, so several children can report at once; the size is
+        /// added under its lock and the counts with Interlocked for that reason.
         /// </summary>
         private void NotifyFinished(Folder subFolder)
         {
-            FolderSize += subFolder.FolderSize;
+            lock (_folderSizeLock)
+            {
+                FolderSize += subFolder.FolderSize;
+            }
             System.Threading.Interlocked.Add(ref _folderCount, subFolder.FolderCount);
             System.Threading.Interlocked.Add(ref _fileCount, subFolder.FileCount);
 
@@ -279,18 +282,17 @@ namespace DiskStat
             if (userObject != null) UserNotify._userParam = userObject;
             if ((userWindow != null)) UserNotify._userWindow = userWindow;
             if (FirstFolder == null) FirstFolder = this;
-            // Reset before statistics, because the statistics pass rebuilds the size. The setter
-            // raises PropertyChanged and, for the root drive, CurrentSize.
-            FolderSize = 0;
             ThreadManager.StartThread(_folderStatisticThread_DoWork, null);
         }
 
         void _folderThread_DoWork(object sender, DoWorkEventArgs e)
         {
             System.Threading.Thread.CurrentThread.CurrentUICulture = App.CurrentCultureInfo;
-            // Resetting the counts keeps a rerun from adding onto earlier totals.
+            // Resetting the counts and the size keeps a rerun from adding onto earlier totals. The
+            // size setter raises PropertyChanged and, for the root drive, CurrentSize.
             _fileCount = 0;
             _folderCount = 0;
+            FolderSize = 0;
 
             // Stop is checked between items. A stopped folder never reports to its parent, so the
             // tree then never completes.
@@ -326,7 +328,7 @@ namespace DiskStat
                 if (Stop) return;
                 // Counts direct subfolders here; NotifyFinished then adds each child's own count,
                 // so the total covers every level.
-                _folderCount++;
+                System.Threading.Interlocked.Increment(ref _folderCount);
                 if (subFolder != null)
                     subFolder.CalculateFolderSize();
             }

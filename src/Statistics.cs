@@ -246,7 +246,7 @@ namespace DiskStat
          }
          // The counter goes up before the ignore check, so ignored files are still counted. The UI
          // is notified only every 100th file.
-         Files++;
+         Interlocked.Increment(ref Files);
          if (Files % 100 == 0)
             UserNotify.InvokeUserNotify(UserNotify.Notify.SetFiles, Files, 0, "", true);
 
@@ -275,7 +275,7 @@ namespace DiskStat
          }
          else
             FolderSizes.TryAdd(folderInfo.FullPath, folderInfo.FolderSize);
-         Folders++;
+         Interlocked.Increment(ref Folders);
          if (Folders % 100 == 0)
             UserNotify.InvokeUserNotify(UserNotify.Notify.SetFolders, Folders, 0, "", true);
 

@@ -42,7 +42,17 @@ namespace DiskStat {
                 Threads = new ConcurrentBag<BackgroundWorker>();
             }
 
-            if (!ShouldStartNewThread()) {
+            // The check and the count are taken together, so callers at the same time cannot all
+            // pass the limit.
+            bool startNewThread;
+            lock (_workerThreadsLock) {
+                startNewThread = ShouldStartNewThread();
+                if (startNewThread) {
+                    _workerThreads++;
+                }
+            }
+
+            if (!startNewThread) {
                 // On this inline path both handlers get a null sender and null event args, so they
                 // must accept null.
                 doWorkEventHandler.Invoke(null, null);
@@ -50,10 +60,6 @@ namespace DiskStat {
                     runWorkerCompletedEventHandler.Invoke(null, null);
                 }
             } else {
-
-                lock (_workerThreadsLock) {
-                    _workerThreads++;
-                }
 
                 App.AddToLog("Create new thread: " + _workerThreads);
 

@@ -88,6 +88,7 @@ namespace DiskStat.Tests
             Assert.True(_complete.WaitOne(10000));
             Assert.Equal(3, folder.FileCount);
             Assert.Equal(3, folder.FolderCount);
+            Assert.Equal(4000, folder.FolderSize);
             Assert.Equal(75, folder.SubFolders.Single(f => f.Name == "sub").Relation);
             var rows = folder.FilesAndFolders.ToDictionary(f => f.Name);
             Assert.Equal("2.93 KB", rows["sub"].LengthText);
@@ -157,6 +158,7 @@ namespace DiskStat.Tests
                 Recalculate(row);
                 Assert.True(_complete.WaitOne(20000));
                 Assert.Equal(3001, folder.FileCount);
+                Assert.Equal(1, folder.FolderSize);
             }
         }
     }

@@ -34,6 +34,9 @@ namespace DiskStat.Tests
                 Assert.Equal(new[] { "alpha", "zeta" }, subFolders.Skip(1).Select(f => f.Name).OrderBy(n => n));
                 Assert.Same(folder, subFolders[0].Parent);
                 Assert.Equal("inner.bin", subFolders.Single(f => f.Name == "zeta").FilesAndFolders.Single().Name);
+
+                // A folder that cannot be opened lists nothing.
+                Assert.Empty(new Folder(Path.Combine(tree.Root, "gone"), null, null).FilesAndFolders);
             }
         }
 
