@@ -155,6 +155,8 @@ namespace DiskStat
                 return;
 
             var selectedFileOrFolder = (FileAndFolderInfo) DiskStatList.SelectedItem;
+            if (selectedFileOrFolder.FsInfo == null)
+                return;
             // Folders are opened in the tree, while files are started through the shell with their
             // associated program.
             if (Directory.Exists(selectedFileOrFolder.FsInfo.FullName))
@@ -182,6 +184,8 @@ namespace DiskStat
                 return;
 
             var selectedFileOrFolder = (FileAndFolderInfo) DiskStatList.SelectedItem;
+            if (selectedFileOrFolder.FsInfo == null)
+                return;
             // A folder opens its parent folder; for a drive root GetDirectoryName gives null,
             // Directory.Exists is false and nothing opens.
             string path = Path.GetDirectoryName(selectedFileOrFolder.FsInfo.FullName);
@@ -199,6 +203,8 @@ namespace DiskStat
                 return;
 
             var selectedFileOrFolder = (FileAndFolderInfo) DiskStatList.SelectedItem;
+            if (selectedFileOrFolder.FsInfo == null)
+                return;
             // The folder selected in the tree is taken as the parent and refreshed after the move.
             var parentFolder = (Folder) DiskStatTree.SelectedItem;
             FileOperation.MoveToRecycleBin(selectedFileOrFolder.FsInfo.FullName);

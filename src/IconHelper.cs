@@ -36,7 +36,10 @@ namespace DiskStat
             }
             // With ShgfiUsefileattributes the shell picks the icon from the extension alone, which
             // is why one cached icon per extension serves every file.
-            imageSource = IconReader.GetFileIcon(fileName, large ? IconReader.IconSize.Large : IconReader.IconSize.Small, false).ToImageSource();
+            using (Icon icon = IconReader.GetFileIcon(fileName, large ? IconReader.IconSize.Large : IconReader.IconSize.Small, false))
+            {
+                imageSource = icon.ToImageSource();
+            }
             cache.Add(ext, imageSource);
             return imageSource;
         }
@@ -73,14 +76,18 @@ namespace DiskStat
             {
                 return imageSource;
             }
-            imageSource = IconReader.GetFolderIcon(folderName, large ? IconReader.IconSize.Large : IconReader.IconSize.Small, link).ToImageSource();
+            using (Icon icon = IconReader.GetFolderIcon(folderName, large ? IconReader.IconSize.Large : IconReader.IconSize.Small, link))
+            {
+                imageSource = icon.ToImageSource();
+            }
             cache.Add(folderName, imageSource);
             return imageSource;
         }
 
         private static ImageSource ToImageSource(this Icon icon)
         {
-            // The handle remains owned by the Icon and is not destroyed here.
+            // The handle remains owned by the Icon and is not destroyed here; the image source keeps
+            // its own copy, so callers may dispose the Icon afterwards.
             ImageSource imageSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
             return imageSource;
         }
