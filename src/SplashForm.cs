@@ -40,6 +40,10 @@ namespace DiskStat {
         /// once.
         /// </summary>
         public static void ShowSplash(bool twoSecMinimumDisplayDuration) {
+            // Only the newest form stays subscribed to the shared timer.
+            if (_instance != null) {
+                tmrCloseSplash.Elapsed -= _instance.tmrClose_Elapsed;
+            }
             _instance = new SplashForm();
             _instance.Show();
 
@@ -58,9 +62,11 @@ namespace DiskStat {
         }
 
         private void CloseSplash() {
+            bool raisedOnUiThread = false;
             try {
                 if (this.InvokeRequired) {
                     Invoke(new MethodInvoker(CloseSplash));
+                    raisedOnUiThread = true;
                     return;
                 }
 
@@ -68,9 +74,12 @@ namespace DiskStat {
             }
             catch { }
             finally {
-                // Raised from finally so listeners still hear about the close when Hide throws.
-                // The sender is null because the event is static.
-                SplashFormClosed?.Invoke(null, new EventArgs());
+                // Raised from finally so listeners still hear about the close when Hide throws,
+                // once: not again after the call on the UI thread raised it. The sender is null
+                // because the event is static.
+                if (!raisedOnUiThread) {
+                    SplashFormClosed?.Invoke(null, new EventArgs());
+                }
             }
         }
 
@@ -78,6 +87,7 @@ namespace DiskStat {
         /// A click closes the splash before the timer does.
         /// </summary>
         private void SplashForm_Click(object sender, EventArgs e) {
+            tmrCloseSplash.Stop();
             this.CloseSplash();
         }
 
@@ -103,13 +113,17 @@ namespace DiskStat {
                 var image = Resources.mirozo_splash;
 
                 var f = Graphics.FromImage(image);
+                var font = new System.Drawing.Font("Tahoma", 10);
+                var brush = new SolidBrush(Color.Black);
                 // The text is measured with the same font used to draw it, so the right alignment
                 // matches.
-                var width = f.MeasureString(_statusInfo, new System.Drawing.Font("Tahoma", 10));
+                var width = f.MeasureString(_statusInfo, font);
                 int rightIndent = 2;
                 float endX = image.Width - width.Width - rightIndent;
-                f.DrawString(_statusInfo, new System.Drawing.Font("Tahoma", 10), new SolidBrush(Color.Black), endX, 50);
+                f.DrawString(_statusInfo, font, brush, endX, 50);
                 this.SetBitmap(image);
+                font.Dispose();
+                brush.Dispose();
                 f.Dispose();
                 image.Dispose();
             }
