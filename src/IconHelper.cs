@@ -177,8 +177,8 @@ namespace DiskStat
                 // With the directory attribute and ShgfiUsefileattributes the shell returns a
                 // folder icon without reading the path. A zero result means failure and yields
                 // null.
-                var x = Shell32.SHGetFileInfo(name,  Shell32.FileAttributeDirectory, ref shfi, (uint)Marshal.SizeOf(shfi), flags);
-                if (x == System.IntPtr.Zero)
+                var result = Shell32.SHGetFileInfo(name,  Shell32.FileAttributeDirectory, ref shfi, (uint)Marshal.SizeOf(shfi), flags);
+                if (result == System.IntPtr.Zero)
                 {
                     return null;
                 }

@@ -112,19 +112,19 @@ namespace DiskStat {
 
                 var image = Resources.mirozo_splash;
 
-                var f = Graphics.FromImage(image);
+                var graphics = Graphics.FromImage(image);
                 var font = new System.Drawing.Font("Tahoma", 10);
                 var brush = new SolidBrush(Color.Black);
                 // The text is measured with the same font used to draw it, so the right alignment
                 // matches.
-                var width = f.MeasureString(_statusInfo, font);
+                var width = graphics.MeasureString(_statusInfo, font);
                 int rightIndent = 2;
                 float endX = image.Width - width.Width - rightIndent;
-                f.DrawString(_statusInfo, font, brush, endX, 50);
+                graphics.DrawString(_statusInfo, font, brush, endX, 50);
                 this.SetBitmap(image);
                 font.Dispose();
                 brush.Dispose();
-                f.Dispose();
+                graphics.Dispose();
                 image.Dispose();
             }
             catch (Exception) { }

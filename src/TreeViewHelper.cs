@@ -45,8 +45,8 @@ namespace DiskStat
          // Takes the first VirtualizingPanel found in the visual tree, which the depth-first
          // search below reaches first. The call fails with an exception if no panel exists yet,
          // for example before the template is applied.
-         VirtualizingPanel initiazitionPanel = FindVisualChild<VirtualizingPanel>(listBox);
-         initiazitionPanel.BringIndexIntoViewPublic(index);
+         VirtualizingPanel virtualizingPanel = FindVisualChild<VirtualizingPanel>(listBox);
+         virtualizingPanel.BringIndexIntoViewPublic(index);
       }
 
       private static T FindVisualChild<T>(DependencyObject depObj) where T : class
