@@ -148,8 +148,7 @@ namespace DiskStat
                         // Example: a 250-byte child of a 1000-byte folder gives 0.25, so Relation
                         // is 25. Convert.ToInt32 rounds half to even, so 12.5 becomes 12.
                         percent = (f.FolderSize / (double)FolderSize);
-                        int r = Convert.ToInt32(percent * 100);
-                        f.Relation = r;
+                        f.Relation = Convert.ToInt32(percent * 100);
                     }
                 }
                 Analyzed = true;
@@ -359,7 +358,7 @@ namespace DiskStat
                             Folder f = new Folder(d.Name, this, null);
                             // Used share of the drive, e.g. 500 GB total with 100 GB free gives
                             // 80. The cast truncates.
-                            f.Relation = (int) (((double)(d.TotalSize - d.TotalFreeSpace) / (double)d.TotalSize) * 100.0);
+                            f.Relation = (int) (((double)(d.TotalSize - d.TotalFreeSpace) / d.TotalSize) * 100.0);
                             _subFolders.Add(f);
                         }
                     }

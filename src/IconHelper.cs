@@ -88,8 +88,7 @@ namespace DiskStat
         {
             // The handle remains owned by the Icon and is not destroyed here; the image source keeps
             // its own copy, so callers may dispose the Icon afterwards.
-            ImageSource imageSource = Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-            return imageSource;
+            return Imaging.CreateBitmapSourceFromHIcon(icon.Handle, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
         }
 
         public static ImageSource ToImageSource(this Bitmap bitmap)

@@ -80,7 +80,7 @@ namespace DiskStat
                     break;
             }
 
-            return (IntPtr)0;
+            return IntPtr.Zero;
         }
         private static void WmGetMinMaxInfo(IntPtr hwnd, IntPtr lParam)
         {

@@ -24,9 +24,7 @@ namespace DiskStat {
             // The window is sized to the splash bitmap, so the whole image is shown with no border
             // or client offset.
             this.ClientSize = Resources.mirozo_splash.Size;
-            this.ClientSize = new Size(this.ClientSize.Width, this.ClientSize.Height);
             this.Size = this.ClientSize;
-            this.Size = new Size(this.Size.Width, this.Size.Height);
             this.Enabled = true;
 
             this.Load += RenrilioSplashForm_Load;
@@ -142,7 +140,6 @@ namespace DiskStat {
         }
 
         private void InitializeComponent() {
-            var resources = new ComponentResourceManager(typeof(SplashForm));
             SuspendLayout();
 
             Name = "SplashForm";

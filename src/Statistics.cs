@@ -164,8 +164,7 @@ namespace DiskStat
                SortInProgress = false;
                return;
             }
-            KeyValuePair<List<FileAndFolderInfo>, Comparison<FileAndFolderInfo>> value = Statistic[tag.Key];
-            value.Key.Clear();
+            Statistic[tag.Key].Key.Clear();
          }
          FileExtensionCount.Clear();
          FileExtensionSize.Clear();
@@ -181,8 +180,7 @@ namespace DiskStat
             // also out of both extension tallies.
             if (SortingDateType == FileAndFolderInfo.DateType.All || SortingDateType == file.FileOrFolderDateType)
             {
-               var value = Statistic[TopFilesBySize];
-               value.Key.Add(file);
+               Statistic[TopFilesBySize].Key.Add(file);
                // Extensions are folded to lower case, so ".JPG" and ".jpg" share one entry. A file
                // without an extension is tallied under the empty key.
                if (!FileExtensionCount.ContainsKey(file.FsInfo.Extension.ToLower()))
@@ -213,8 +211,7 @@ namespace DiskStat
                SortInProgress = false;
                return;
             }
-            var value = Statistic[TopFoldersBySize];
-            value.Key.Add(folder);
+            Statistic[TopFoldersBySize].Key.Add(folder);
          }
 
          // Sort Statistic Collections into neede order
