@@ -104,15 +104,8 @@ namespace DiskStat
             if (fileOrFolder.ParentFolderInfo == null)
                 return;
 
-            // The drive keeps its recorded folder sizes; its lists, tallies and counts start anew.
             Folder.Stop = false;
-            string drive = fileOrFolder.ParentFolderInfo.FullPath.Substring(0, 3);
-            Statistics statistics;
-            if (!Folder.DriveStatistics.TryGetValue(drive, out statistics))
-                Folder.DriveStatistics[drive] = statistics = new Statistics();
-            else
-                statistics.ResetStatistics();
-            statistics.Stop = false;
+            Statistics.PrepareRecalculation(fileOrFolder.ParentFolderInfo.FullPath.Substring(0, 3));
             fileOrFolder.ParentFolderInfo.CalculateFolderSize(mWin, mWin.CalcFinish, null);
         }
 

@@ -144,6 +144,20 @@ namespace DiskStat
          Folders = 0;
       }
 
+      /// <summary>
+      /// Calculate's start: the drive keeps its recorded folder sizes, while its lists, tallies and
+      /// counts start anew; a drive without statistics gets new ones.
+      /// </summary>
+      public static void PrepareRecalculation(string drive)
+      {
+         Statistics statistics;
+         if (!Folder.DriveStatistics.TryGetValue(drive, out statistics))
+            Folder.DriveStatistics[drive] = statistics = new Statistics();
+         else
+            statistics.ResetStatistics();
+         statistics.Stop = false;
+      }
+
       public bool SortInProgress = false;
 
       public void Sort()

@@ -67,12 +67,7 @@ namespace DiskStat.Tests
         {
             Folder.FirstFolder = null;
             Folder.Stop = false;
-            Statistics statistics;
-            if (!Folder.DriveStatistics.TryGetValue(_drive, out statistics))
-                Folder.DriveStatistics[_drive] = statistics = new Statistics();
-            else
-                statistics.ResetStatistics();
-            statistics.Stop = false;
+            Statistics.PrepareRecalculation(_drive);
             Task.Run(() => Calculate(row.ParentFolderInfo, Notify)).Wait();
         }
 
